@@ -209,7 +209,7 @@ namespace Plugin.BeInTouch.App.Serialization
             {
                 // Replaces a missing, null or non-boolean value, so the log can read this field
                 // back as a bool.
-                token["IsBonusesSpend"] = JToken.FromObject(order.GetIsBonusesSpend(), serializer);
+                token["IsBonusesSpend"] = JToken.FromObject(order.CheckWithBonuses(), serializer);
             }
 
             // Ограничения суммы заказа для данного гостя

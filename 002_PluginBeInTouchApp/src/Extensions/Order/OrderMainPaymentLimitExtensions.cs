@@ -44,6 +44,14 @@ namespace Plugin.BeInTouch.App.Extensions.Order
                 return null; 
             }
         }
+
+        /// <summary>
+        /// The stored limit, or an empty one, so that the order's JSON always carries an object.
+        /// </summary>
+        public static PaymentLimit GetPaymentLimit(this IOrder order)
+        {
+            return order.GetMainPaymentLimit() ?? new PaymentLimit();
+        }
         
         /// <summary>
         /// Refreshes the order and stores the wallet's payment limit and the guest balance on it.

@@ -1,0 +1,12 @@
+namespace Plugin.BeInTouch.App.Enums
+{
+    /// <summary>
+    /// Статус диагностики.
+    /// </summary>
+    public enum DiagnosticsStatus
+    {
+        Ok,
+        Warning,
+        Error
+    }
+}
