@@ -1,0 +1,63 @@
+using System;
+using System.Threading;
+using Akavache;
+using Plugin.BeInTouch.App.Extensions.Order;
+using Xunit;
+
+namespace Plugin.BeInTouch.App.Tests
+{
+    public class CacheTests : PluginTest
+    {
+        private static IBlobCache Cache => PluginContext.BlobCache;
+
+        [Fact]
+        public void ValuesAreKeptPerOrderAndKeyUntilCleared()
+        {
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            first.CacheInsert("Key", 1.5m, Cache);
+            second.CacheInsert("Key", 2m, Cache);
+
+            Assert.Equal(1.5m, first.CacheGet<decimal?>("Key", Cache));
+            Assert.Equal(2m, second.CacheGet<decimal?>("Key", Cache, timeout: 5));
+            Assert.Null(first.CacheGet<decimal?>("Missing", Cache));
+
+            first.CacheClear("Key", Cache);
+            Assert.Null(first.CacheGet<decimal?>("Key", Cache));
+            Assert.Equal(2m, second.CacheGet<decimal?>("Key", Cache));
+
+            Cache.CacheClearAll();
+            Assert.Null(second.CacheGet<decimal?>("Key", Cache));
+        }
+
+        [Fact]
+        public void ClearOldDataRemovesOnlyEntriesOlderThanThreshold()
+        {
+            Guid old = Guid.NewGuid(), fresh = Guid.NewGuid();
+            old.CacheInsert("Key", 1, Cache);
+            Thread.Sleep(400);
+            fresh.CacheInsert("Key", 2, Cache);
+
+            Cache.CacheClearOldData(TimeSpan.FromMilliseconds(200));
+
+            Assert.Null(old.CacheGet<int?>("Key", Cache));
+            Assert.Equal(2, fresh.CacheGet<int?>("Key", Cache));
+        }
+
+        [Fact]
+        public void OrderIsItsOwnParentUntilLinked()
+        {
+            var order = AddOrder();
+            var parentId = Guid.NewGuid();
+            Assert.Equal(order.Id, order.GetParentId());
+
+            order.SetParentId(parentId);
+            Assert.Equal(parentId, order.Id.GetParentId());
+
+            order.ClearParentIdCache();
+            Assert.Equal(order.Id, order.GetParentId());
+
+            order.Id.SetParentId(parentId);
+            Assert.Equal(parentId, order.GetParentId());
+        }
+    }
+}
