@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Akavache;
 using Plugin.BeInTouch.App.Extensions.Order;
 using Xunit;
@@ -27,6 +31,11 @@ namespace Plugin.BeInTouch.App.Tests
 
             Cache.CacheClearAll();
             Assert.Null(second.CacheGet<decimal?>("Key", Cache));
+
+            // A read that stalls past the timeout gives default instead of holding the caller.
+            var stalledRead = Task.Run(() => first.CacheGet<decimal?>("Key", new StalledCache(), timeout: 1));
+            Assert.True(stalledRead.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Null(stalledRead.Result);
         }
 
         [Fact]
@@ -58,6 +67,16 @@ namespace Plugin.BeInTouch.App.Tests
 
             order.Id.SetParentId(parentId);
             Assert.Equal(parentId, order.GetParentId());
+        }
+
+        private class StalledCache : IBlobCache
+        {
+            public IObservable<T> GetObject<T>(string key) => Observable.Return(default(T)).Delay(TimeSpan.FromSeconds(10));
+            public IObservable<Unit> InsertObject<T>(string key, T value) => throw new NotSupportedException();
+            public IObservable<DateTimeOffset?> GetObjectCreatedAt<T>(string key) => throw new NotSupportedException();
+            public IObservable<IEnumerable<string>> GetAllKeys() => throw new NotSupportedException();
+            public IObservable<Unit> Invalidate(string key) => throw new NotSupportedException();
+            public IObservable<Unit> InvalidateAll() => throw new NotSupportedException();
         }
     }
 }

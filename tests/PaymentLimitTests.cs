@@ -1,4 +1,5 @@
 using System;
+using Clients.IikoCard.Pos;
 using Plugin.BeInTouch.App.Extensions.Order;
 using Plugin.BeInTouch.App.Models;
 using Stubs.Host;
@@ -21,7 +22,7 @@ namespace Plugin.BeInTouch.App.Tests
         }
 
         [Fact]
-        public void UpdatePaymentLimitsSkipsDisabledPosStoresZeroForUnknownWalletAndNeedsCurrentOrder()
+        public void UpdatePaymentLimitsSkipsDisabledPosStoresZeroForUnknownOrSlowWalletAndNeedsCurrentOrder()
         {
             var order = AddOrder(AddGuestWithWallet(maxSum: 250, balance: 1000));
             var guestClient = PluginContext.GuestClient;
@@ -32,6 +33,11 @@ namespace Plugin.BeInTouch.App.Tests
             Assert.Null(order.GetMainPaymentLimit());
 
             order.UpdatePaymentLimits(guestClient, new PosConfig { IsEnabled = true, WalletId = Guid.NewGuid() }, Host);
+            Assert.Equal(0, order.GetMainPaymentLimit().MaxSum);
+
+            // A lookup slower than the three-second timeout stores a zero limit too.
+            IikoCardStore.ResponseTime = TimeSpan.FromSeconds(5);
+            order.UpdatePaymentLimits(guestClient, PluginContext.PosConfig, Host);
             Assert.Equal(0, order.GetMainPaymentLimit().MaxSum);
         }
 

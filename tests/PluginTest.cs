@@ -28,6 +28,7 @@ namespace Plugin.BeInTouch.App.Tests
             Host.Pins.Add(Consts.IikoUserPin);
             IikoCardStore.Wallets.Clear();
             IikoCardStore.GuestWallets.Clear();
+            IikoCardStore.ResponseTime = TimeSpan.Zero;
             _plugin = new BeInTouchPlugin();
         }
 

@@ -28,7 +28,7 @@ namespace Plugin.BeInTouch.App.Tests
             Log.Information("info");
             Log.Warning("warning");
             Log.Fatal("fatal");
-            Assert.Equal(new[] { "ERROR failed boom", "ERROR error", "INFO info", "WARN warning", "WARN fatal" },
+            Assert.Equal(new[] { "ERROR failed boom", "ERROR error", "INFO info", "WARN warning", "ERROR fatal" },
                 HostLog.Lines.Skip(1));
         }
     }

@@ -17,6 +17,8 @@ namespace Clients.IikoCard.Pos
     {
         public static Dictionary<Guid, Wallet> Wallets { get; } = new();
         public static Dictionary<string, List<GuestWallet>> GuestWallets { get; } = new();
+        /// <summary>How long the server takes to answer a wallet lookup.</summary>
+        public static TimeSpan ResponseTime { get; set; }
     }
 
     public class GuestClient : IGuestClient
@@ -91,6 +93,7 @@ namespace Clients.IikoCard.Pos.Extensions
     {
         public static Wallet GetWallet(this IOrder order, Guid walletId)
         {
+            System.Threading.Thread.Sleep(IikoCardStore.ResponseTime);
             if (!IikoCardStore.Wallets.TryGetValue(walletId, out var wallet))
                 throw new WalletIdNotFoundException(walletId);
             if (wallet.PaymentLimit is null)

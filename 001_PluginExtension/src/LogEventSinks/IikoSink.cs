@@ -16,18 +16,18 @@ namespace Plugin.Extension.LogEventSinks
         }
 
         /// <summary>
-        /// Error keeps its exception, Information stays Info, and every other level, including
-        /// Fatal, Debug and Verbose, is logged as Warn.
+        /// Error and Fatal are logged as Error with their exception, Information stays Info, and
+        /// every other level, including Debug and Verbose, is logged as Warn.
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
             var message = logEvent.RenderMessage(_formatProvider);
-            // The exception is passed on only for Error; at other levels it is dropped.
-            if (logEvent.Level == Error && logEvent.Exception != null)
+            // The exception is passed on only for Error and Fatal; at other levels it is dropped.
+            if (logEvent.Level >= Error && logEvent.Exception != null)
             {
                 PluginContext.Log.Error(message, logEvent.Exception);
             }
-            else if (logEvent.Level == Error)
+            else if (logEvent.Level >= Error)
             {
                 PluginContext.Log.Error(message);
             }

@@ -61,7 +61,7 @@ namespace Plugin.BeInTouch.App.Extensions.Order
                         data = cache.GetObject<T?>(cacheKey).Wait();
                     }, cts.Token);
                     
-                    task.Wait();
+                    task.Wait(cts.Token);
                 } else {
                     data = cache.GetObject<T?>(cacheKey).Wait();
                 }

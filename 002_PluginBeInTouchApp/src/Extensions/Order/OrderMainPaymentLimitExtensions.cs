@@ -81,7 +81,7 @@ namespace Plugin.BeInTouch.App.Extensions.Order
                 // Timeout is in seconds. Because it is wrapped inside the retry, it applies to
                 // each attempt. TimeoutRejectedException is not among the retried errors, so a
                 // timeout ends the retries.
-                var timeoutPolicy = Polly.Policy.Timeout(3);
+                var timeoutPolicy = Polly.Policy.Timeout(3, Polly.Timeout.TimeoutStrategy.Pessimistic);
                 
                 order = order.TryGetCurrentVersion();
                 if (order is null) return null;
@@ -121,10 +121,10 @@ namespace Plugin.BeInTouch.App.Extensions.Order
                             .FirstOrDefault(item => item.Name.Equals(programName, StringComparison.OrdinalIgnoreCase))
                             ?.Balance
                             ?? 0.0M;
-                        order.SetClientBalance(guestMainWalletBalance, operationService);
+                        order = order.SetClientBalance(guestMainWalletBalance, operationService);
                     }
                   
-                    order.SetMainPaymentLimit(paymentLimit, operationService);
+                    order = order.SetMainPaymentLimit(paymentLimit, operationService);
                     
                 }
                 return order;
@@ -137,28 +137,28 @@ namespace Plugin.BeInTouch.App.Extensions.Order
             {
                 Log.Information("Не удалось обновить бонусные лимиты для заказа {OrderNumber}:{OrderId} из-за ошибки: {ExceptionName}",
                     order.Number, order.Id, nameof(Polly.Timeout.TimeoutRejectedException));
-                order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
+                order = order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
                 return order;
             } 
             catch (WalletIdNotFoundException)
             {
                 Log.Information("Не удалось обновить бонусные лимиты для заказа {OrderNumber}:{OrderId} из-за ошибки: {ExceptionName}",
                     order.Number, order.Id, nameof(WalletIdNotFoundException));
-                order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
+                order = order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
                 return order;
             }
             catch (PaymentLimitNotFoundException)
             {
                 Log.Information("Не удалось обновить бонусные лимиты для заказа {OrderNumber}:{OrderId} из-за ошибки: {ExceptionName}",
                     order.Number, order.Id, nameof(PaymentLimitNotFoundException));
-                order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
+                order = order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
                 return order;
             }
             catch (Exception ex)
             {
                 Log.Warning(ex, "Не удалось обновить бонусные лимиты для заказа {OrderNumber}:{OrderId} из-за ошибки: {ErrorMessage}",
                     order.Number, order.Id, ex.Message);
-                order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
+                order = order.SetMainPaymentLimit(new PaymentLimit(){ MaxSum = 0, MinSum = 0 }, operationService);
                 return order;
             }
         }
