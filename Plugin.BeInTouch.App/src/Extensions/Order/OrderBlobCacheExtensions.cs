@@ -48,7 +48,6 @@ namespace Plugin.BeInTouch.App.Extensions.Order
             int? timeout = default)
         {
             var cacheKey = $"{key}-{orderId}";
-            var sw = Stopwatch.StartNew();
             try
             {
                 T? data = default;

@@ -69,10 +69,10 @@ namespace Plugin.BeInTouch.App.Extensions.Order
                 // Up to 10 retries at 500 ms each, so about 5 s of waiting before the last error
                 // reaches the catch blocks below. PaymentLimitNotFoundException is matched when it
                 // appears as an inner exception.
-                Polly.Retry.RetryPolicy pol = Policy
+                Polly.Retry.RetryPolicy retryPolicy = Policy
                     .Handle<WalletIdNotFoundException>()
                     .OrInner<PaymentLimitNotFoundException>()
-                    .WaitAndRetry(10, item =>
+                    .WaitAndRetry(10, retryAttempt =>
                         {
                             return TimeSpan.FromMilliseconds(500);
                         } , (ex, timeSpan, retryNumber, context) => Log.Information(
@@ -94,16 +94,16 @@ namespace Plugin.BeInTouch.App.Extensions.Order
                     return order;
                 }
               
-                // Thread sleep for 1 second to wait while iikoFront updates order
                 Guid? mainWalletId = posConfig.WalletId;
                 // Without a configured WalletId nothing is fetched, and any limit already stored
                 // stays as it is.
                 if (mainWalletId is not null)
                 {
+                    // Thread sleep for 1 second to wait while iikoFront updates order
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1));
 
                     Log.Information("Для поиска будет использован WalletId со значением: {WalletId}", mainWalletId);
-                    var walletInfo = pol
+                    var walletInfo = retryPolicy
                         .Wrap(timeoutPolicy)
                         .Execute(() => order.GetWallet(mainWalletId.Value));
                     var programName = walletInfo.ProgramName;

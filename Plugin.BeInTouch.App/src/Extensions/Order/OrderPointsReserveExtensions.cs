@@ -41,8 +41,7 @@ namespace Plugin.BeInTouch.App.Extensions.Order
         {
             try
             {
-                var value = orderId.CacheGet<decimal?>(PointsReserveKey, PluginContext.BlobCache);
-                return value;                
+                return orderId.CacheGet<decimal?>(PointsReserveKey, PluginContext.BlobCache);
             }
             catch (Exception ex)
             {
@@ -99,7 +98,7 @@ namespace Plugin.BeInTouch.App.Extensions.Order
             // Orders of the same group are left out here because their bonus use is counted from
             // payments below.
             var totalPointsReserveFromNoPayedGuestOrders = guestOrders
-                        .Where(item => item.Status == Resto.Front.Api.Data.Orders.OrderStatus.New || item.Status == Resto.Front.Api.Data.Orders.OrderStatus.Bill)
+                        .Where(item => item.Status == OrderStatus.New || item.Status == OrderStatus.Bill)
                         .Where(item => order.GetParentId() != item.GetParentId())
                         .Sum(item => item.GetPointsReserve() ?? 0.0M);
             Log.Information("Общая сумма резерва для гостя (без учета текущего заказа {OrderNum}:{OrderId}): {TotalPointsReserve}.", order.Number, order.Id, totalPointsReserveFromNoPayedGuestOrders);
