@@ -57,7 +57,7 @@ namespace Plugin.BeInTouch.App.Serialization
                 // Гости
                 NormalizeGuests(token, order, innerSerializer);
 
-                // Битовые поля и платежные лимиты
+                // Поля BeInTouch и платежные лимиты
                 NormalizeBitFields(token, order, innerSerializer);
 
                 // Клиент и телефон
@@ -175,7 +175,7 @@ namespace Plugin.BeInTouch.App.Serialization
         }
 
         /// <summary>
-        /// Нормализация битовых полей заказа (BillCode, IsBonusesSpend, PaymentLimit).
+        /// Нормализация полей BeInTouch заказа (BillCode, IsBonusesSpend, PaymentLimit).
         /// </summary>
         private static void NormalizeBitFields(JObject token, IOrder order, JsonSerializer serializer)
         {
@@ -305,9 +305,9 @@ namespace Plugin.BeInTouch.App.Serialization
 
                 var log = new StringBuilder();
 
-                if (order is IDeliveryOrder)
+                if (order is IDeliveryOrder deliveryOrder)
                 {
-                    var deliveryAddress = GetDeliveryAddressForLog(order as IDeliveryOrder);
+                    var deliveryAddress = GetDeliveryAddressForLog(deliveryOrder);
                     log
                         .AppendFormat("Delivery order {0}:{1} has been changed.\n", order.Number, order.Id)
                         .AppendFormat(" BillCode:{0}\n", billCode)
